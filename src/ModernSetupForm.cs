@@ -12,7 +12,6 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Windows.Forms;
-using System.IO.Compression;
 using Microsoft.Win32;
 
 namespace PrivoZo
@@ -71,7 +70,7 @@ namespace PrivoZo
                     }
                 }
 
-                using (var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\mivatix\telegram"))
+                using (var key = Registry.CurrentUser.OpenSubKey(@"Software\mivatix\telegram"))
                 {
                     if (key != null)
                     {
