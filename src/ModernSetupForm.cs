@@ -121,16 +121,16 @@ namespace PrivoZo
             }
             
             // If selected folder name is already the product name
-            string base_name = Path.GetFileName(p);
+            string baseName = Path.GetFileName(p);
             // Folder names are compared without case. A pick of "D:\Apps\" + folderName is
             // returned unchanged instead of gaining another level.
-            if (string.Equals(base_name, folderName, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(baseName, folderName, StringComparison.OrdinalIgnoreCase))
             {
                 return p;
             }
             
             // If selected folder name is MIVATIX.VN -> subdir folderName
-            if (string.Equals(base_name, ECOSYSTEM_ROOT_FOLDER, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(baseName, ECOSYSTEM_ROOT_FOLDER, StringComparison.OrdinalIgnoreCase))
             {
                 return Path.Combine(p, folderName);
             }
