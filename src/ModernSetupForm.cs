@@ -597,7 +597,7 @@ namespace PrivoZo
                         if (string.Equals(filePath, selfExePath, StringComparison.OrdinalIgnoreCase)) continue;
                         
                         string lower = fileName.ToLowerInvariant();
-                        bool isOldExe = false;
+                        bool isLeftover = false;
                         
                         // A ".exe" file is removed if its lowercase name contains "_v", "-v",
                         // "_update", "-update" or "setup", or starts with "update_". For example,
@@ -607,19 +607,19 @@ namespace PrivoZo
                             // Files like x_v1.0.exe, x_update.exe, TelegramAutomationProSetup.exe
                             if (lower.Contains("_v") || lower.Contains("-v") || lower.Contains("_update") || lower.Contains("-update") || lower.Contains("setup") || lower.StartsWith("update_"))
                             {
-                                isOldExe = true;
+                                isLeftover = true;
                             }
                             else if (!string.IsNullOrEmpty(baseName) && lower.StartsWith(baseName.ToLowerInvariant()) && !string.Equals(lower, mainExeName.ToLowerInvariant()))
                             {
-                                isOldExe = true;
+                                isLeftover = true;
                             }
                         }
                         else if (lower.EndsWith(".old") || lower.EndsWith(".tmp"))
                         {
-                            isOldExe = true;
+                            isLeftover = true;
                         }
                         
-                        if (isOldExe)
+                        if (isLeftover)
                         {
                             // Attributes are reset first so that read-only or hidden files can be
                             // deleted; File.Delete fails on a read-only file.
