@@ -504,13 +504,12 @@ namespace PrivoZo
                 this.BeginInvoke(new Action(() => SetProgress(percent, statusText)));
                 return;
             }
-            // Clamps the value into 0..100, so 120 shows as 100 and -5 shows as 0 on the progress
-            // bar.
-            int p = Math.Max(0, Math.Min(100, percent));
             lblProgressStatus.Visible = true;
             progressBar.Visible = true;
             lblProgressStatus.Text = statusText;
-            progressBar.Value = p;
+            // Clamps the value into 0..100, so 120 shows as 100 and -5 shows as 0 on the progress
+            // bar.
+            progressBar.Value = Math.Max(0, Math.Min(100, percent));
         }
 
         /// <summary>
@@ -585,8 +584,7 @@ namespace PrivoZo
                 string mainExeName = "TelegramAutomationPro.exe";
                 string baseName = Path.GetFileNameWithoutExtension(mainExeName);
                 
-                string[] files = Directory.GetFiles(targetDir);
-                foreach (string filePath in files)
+                foreach (string filePath in Directory.GetFiles(targetDir))
                 {
                     try
                     {
